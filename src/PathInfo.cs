@@ -1,0 +1,8 @@
+namespace InvoiceExtraction
+{
+    public class PathInfo
+    {
+        public string path;
+        public string sh;
+    }
+}
