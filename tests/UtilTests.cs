@@ -85,8 +85,10 @@ namespace InvoiceExtraction.Tests
             foreach (string name in new[] { "log.dat", "system.dat" })
                 File.WriteAllText(Path.Combine(dir.FullName, name), "");
             Assert.Equal("", Util.FindSkpFile(dir, "*.dat"));
-            File.WriteAllText(Path.Combine(dir.FullName, "other.dat"), "");
-            Assert.Equal(Path.Combine(dir.FullName, "other.dat"), Util.FindSkpFile(dir, "*.dat"));
+            // Several other files, so that the 12-character name is seldom listed first.
+            foreach (string name in "a b c d e f g h".Split())
+                File.WriteAllText(Path.Combine(dir.FullName, name + ".dat"), "");
+            Assert.Matches("/[a-h][.]dat$", Util.FindSkpFile(dir, "*.dat"));
             File.WriteAllText(Path.Combine(dir.FullName, "123456789012.dat"), "");
             Assert.Equal(Path.Combine(dir.FullName, "123456789012.dat"), Util.FindSkpFile(dir, "*.dat"));
             Assert.Equal("", Util.FindSkpFile(dir, " "));
