@@ -23,8 +23,8 @@ namespace InvoiceExtraction
             List<PathInfo> lst = new List<PathInfo>();
 
 
-            // Any exception drops the remaining lookups, so the list may hold only the first
-            // install's entries, or none.
+            // Any exception outside a single process's lookup drops the remaining lookups, so
+            // the list may hold only the first install's entries, or none.
             try
             {
                 //优先JSP.net 
@@ -58,13 +58,19 @@ namespace InvoiceExtraction
                     Process[] processes = Process.GetProcessesByName("kp");
                     foreach (var item in processes)
                     {
-                        // MainModule can throw for processes of another bitness or user; the outer
-                        // catch then returns whatever was collected so far.
-                        string filepath = item.MainModule.FileName.ToString();
-                        // Cuts the path just before the first "kp" and drops the separator ahead
-                        // of it, e.g. "C:\Tax\kp.exe" gives "C:\Tax". When several processes
-                        // match, the last one wins.
-                        path = filepath.Substring(0, filepath.IndexOf("kp") - 1);
+                        try
+                        {
+                            // MainModule can throw for processes of another bitness or user; such
+                            // a process is skipped.
+                            string filepath = item.MainModule.FileName.ToString();
+                            // Keeps the folder of the executable, e.g. "C:\Tax\kp.exe" gives
+                            // "C:\Tax". When several processes match, the last one wins.
+                            path = Path.GetDirectoryName(filepath);
+                        }
+                        catch (Exception)
+                        {
+
+                        }
                     }
                 }
                 if (!string.IsNullOrEmpty(path))

@@ -13,7 +13,6 @@ namespace InvoiceExtraction.Tests
     {
         const string JspKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe";
         const string SkpKey = @"SOFTWARE\skfpkprj\skfpkprj";
-        // A Guid in "N" form holds no "kp", which Util cuts the process path at.
         readonly string root = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
 
         static UtilTests()
@@ -40,9 +39,9 @@ namespace InvoiceExtraction.Tests
             string jsp = Dir("jsp");
             foreach (string name in new[] { "123456789012345.1", "123456789012345V.1", "1234567890.1234", "1234567890123456" })
                 Dir("jsp", name);
-            string skp = Dir("inst");
+            string skp = Dir("skp");
             foreach (string name in new[] { "223456789012345", "22345678901234", "ThirdPartyPrograms", "UpdateBackground" })
-                Dir("inst", name);
+                Dir("skp", name);
             SetValue(JspKey, "path", jsp + @"\fwkp.exe");
             SetValue(SkpKey, "installdir", skp);
 
