@@ -43,7 +43,7 @@ namespace InvoiceExtraction
                             {
                                 PathInfo info = new PathInfo();
                                 info.path = path;
-                                info.sh = dir.Name.Split('.')[0].ToString();
+                                info.sh = dir.Name.Split('.')[0];
                                 lst.Add(info);
                             }
                         }
@@ -62,7 +62,7 @@ namespace InvoiceExtraction
                         {
                             // MainModule can throw for processes of another bitness or user; such
                             // a process is skipped.
-                            string filepath = item.MainModule.FileName.ToString();
+                            string filepath = item.MainModule.FileName;
                             // Keeps the folder of the executable, e.g. "C:\Tax\kp.exe" gives
                             // "C:\Tax". When several processes match, the last one wins.
                             path = Path.GetDirectoryName(filepath);
@@ -208,7 +208,7 @@ namespace InvoiceExtraction
                     // system.dat is taken, and an empty string means none matched.
                     if (file.Name.Split('.')[0].Length == 12)
                     {
-                        filePath = file.FullName.ToString();
+                        filePath = file.FullName;
                         break;
                     }
                 }
@@ -218,7 +218,7 @@ namespace InvoiceExtraction
                     {
                         if (file.Name != "log.dat" && file.Name != "system.dat")
                         {
-                            filePath = file.FullName.ToString();
+                            filePath = file.FullName;
                             break;
                         }
                     }
