@@ -105,22 +105,22 @@ namespace InvoiceExtraction
 
         public static string GetJspPath()
         {
-            string RegistKey = string.Empty;
+            string path = string.Empty;
             try
             {
-                RegistKey = GetRegistryValue(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe", "path");
-                if (!string.IsNullOrEmpty(RegistKey) && RegistKey.Contains(@"\"))
+                path = GetRegistryValue(Registry.LocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\fwkp.exe", "path");
+                if (!string.IsNullOrEmpty(path) && path.Contains(@"\"))
                 {
                     // Keeps everything before the last backslash, so "C:\A\B\fwkp.exe" becomes
                     // "C:\A\B"; a value with no backslash is returned unchanged.
-                    RegistKey = RegistKey.Substring(0, RegistKey.LastIndexOf(@"\"));
+                    path = path.Substring(0, path.LastIndexOf(@"\"));
                 }
             }
             catch (Exception)
             {
 
             }
-            return RegistKey;
+            return path;
         }
 
         public static string GetJspVersion()
